@@ -121,9 +121,7 @@ namespace WDUtilities
 		//
 		public static string FromException(Exception ex, ErrorCode eCode = ErrorCode.Unknown, string cultureName = null)
 		{
-			// ex is dereferenced here, so a null exception throws before any error code is
-			// considered.
-			string result = ex.Message;
+			string result = String.Empty;
 			if (eCode != ErrorCode.Unknown)
 			{
 				result = GetStringFromErrorCode(eCode, cultureName);

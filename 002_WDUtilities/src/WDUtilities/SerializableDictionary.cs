@@ -35,11 +35,10 @@ namespace WDUtilities
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
-            reader.ReadStartElement("format");
-            // This is tested after ReadStartElement has already moved past format, so it checks
-            // the first child, not the root.
+            // Tested on the root before ReadStartElement moves into its children.
+            reader.MoveToContent();
             bool wasEmpty = reader.IsEmptyElement;
-            reader.Read();
+            reader.ReadStartElement("format");
 			
             if (!wasEmpty)
             {
@@ -96,9 +95,9 @@ namespace WDUtilities
                         IEnumerator<KeyValuePair<string, long>> innerEnum = enumerator2.Current.Value.GetEnumerator();
                         while (innerEnum.MoveNext())
                         {       
-                            // Each inner entry adds a size attribute and then closes an element,
-                            // so inner element nesting depends on how many inner entries there
-                            // are.
+                            // Each inner entry is an element of its own with its key and size.
+                            writer.WriteStartElement("category");
+                            writer.WriteAttributeString("val", innerEnum.Current.Key);
                             writer.WriteAttributeString("size", innerEnum.Current.Value.ToString());
                             writer.WriteEndElement();
                         }

@@ -277,7 +277,7 @@ namespace WDUtilities
             {
                 if (System.IO.File.Exists( uri ))
                 {
-                    WinApi.ShellExecute( IntPtr.Zero, "Open", uri, parameters, string.Empty, WinApi.ShowCommands.SW_SHOW );
+                    ShellExecute( IntPtr.Zero, "Open", uri, parameters, string.Empty, ShowCommands.SW_SHOW );
                 }
                 else
                 {

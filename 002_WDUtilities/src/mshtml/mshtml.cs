@@ -19,6 +19,18 @@ namespace mshtml
         void UnRegisterForDirtyRange([In] uint dwCookie);
     }
 
+    [ComImport, Guid("3050F5F9-98B5-11CF-BB82-00AA00BDCE0B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [TypeIdentifier]
+    public interface IMarkupContainer
+    {
+        /// <summary>
+        /// The one slot of the base interface; the document comes back as IHTMLDocument2.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void OwningDoc([MarshalAs(UnmanagedType.Interface)] out object ppDoc);
+    }
+
     [ComImport, Guid("3050F64A-98B5-11CF-BB82-00AA00BDCE0B")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     [TypeIdentifier]

@@ -11,10 +11,10 @@ namespace WDUtilities.Converters
     {
         public static Int32 Read(Stream stm, ref byte storage)
         {
-            // At end of stream ReadByte returns -1, which is stored as 255 while 1 is still
-            // returned.
-            storage = (byte)stm.ReadByte();
-            return 1;
+            byte[] data = new byte[1];
+            Int32 readSize = stm.Read(data, 0, 1);
+            storage = data[0];
+            return readSize;
         }
 
         public static Int32 Read(Stream stm, ref bool storage)

@@ -80,8 +80,7 @@ namespace WDUtilities.Converters
             {
                 // Create a temporary folder on that path and use it as the directory
                 string strtmpfolder = Path.GetTempPath();
-                // new Guid() is the all-zero Guid, so this folder name is the same on every call.
-                strtemppath = Path.Combine(strtmpfolder, new Guid().ToString());
+                strtemppath = Path.Combine(strtmpfolder, Guid.NewGuid().ToString());
                 Directory.CreateDirectory(strtemppath);
 
                 strpath = strtemppath;
