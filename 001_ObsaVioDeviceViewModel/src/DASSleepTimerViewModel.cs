@@ -79,11 +79,11 @@ namespace ObsaVio.DeviceViewModel
                     _times = new List<SleeperTimeInfo>();
 
                     // Labels are in minutes, and ActualTime is in the device's raw units.
-                    _times.Add(new SleeperTimeInfo(String.Format(fmt, 10), 10));
-                    _times.Add(new SleeperTimeInfo(String.Format(fmt, 15), 15));
-                    _times.Add(new SleeperTimeInfo(String.Format(fmt, 30), 30));
-                    _times.Add(new SleeperTimeInfo(String.Format(fmt, 45), 45));
-                    _times.Add(new SleeperTimeInfo(String.Format(fmt, 90), 90));
+                    _times.Add(new SleeperTimeInfo(String.Format(fmt, 10), 6000));
+                    _times.Add(new SleeperTimeInfo(String.Format(fmt, 15), 9000));
+                    _times.Add(new SleeperTimeInfo(String.Format(fmt, 30), 18000));
+                    _times.Add(new SleeperTimeInfo(String.Format(fmt, 45), 27000));
+                    _times.Add(new SleeperTimeInfo(String.Format(fmt, 90), 54000));
 
                     if (standByTime.HasValue)
                     {
@@ -197,9 +197,8 @@ namespace ObsaVio.DeviceViewModel
         {
             get
             {
-                // 127 reads as on, but the setter uses 128, so a brightness of exactly 127 shows
-                // on and still switches to 255.
-                return Model.ApolloDeviceModel.LEDBrightness >= 127;
+                // 128 and above is on, the same threshold the setter switches at.
+                return Model.ApolloDeviceModel.LEDBrightness >= 128;
             }
             set
             {

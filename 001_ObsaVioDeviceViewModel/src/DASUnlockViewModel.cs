@@ -151,14 +151,15 @@ namespace ObsaVio.DeviceViewModel
 
             if (((IDeviceModel)Model.ApolloDeviceModel).IsLocked)
             {
-                // The backing field is set directly, so the command is not re-evaluated here, even
-                // though it now has no password to send.
+                // The backing field is set directly so that the error stays shown; the command is
+                // re-evaluated, since it now has no password to send.
                 _password = String.Empty;
                 IsInvalidPassword = true;
                 DisablePasswordLengthNote = false;
                 this.NotifyPropertyChanged(() => Password);
                 this.NotifyPropertyChanged(() => IsInvalidPassword);
                 this.NotifyPropertyChanged(() => DisablePasswordLengthNote);
+                UnlockCommand.RaiseCanExecuteChanged();
             }
         }
 
