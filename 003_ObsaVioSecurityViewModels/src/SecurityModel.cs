@@ -4,17 +4,63 @@ using System.Windows.Input;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WDLog;
 using ObsaVio.DevicePlugin;
 using System.IO;
 using System.Runtime.ExceptionServices;
 using MVVM;
+using ObsaVio.DeviceLayer;
+using WDLocale;
 
-using SecurityMode = ObsaVio.DevicePlugin.SecurityMode;
 using WDUpdateUI;
 
 namespace ObsaVio.Security.ViewModels
 {
+    /// <summary>
+    /// The program's shared data model: the drive list and the selected drive, fed by the device
+    /// layer, and what the drives' view models ask of the program.
+    /// </summary>
+    class SecurityModel : IAppDataModel
+    {
+        readonly DeviceManager DeviceLayer;
+
+        public SecurityModel(DeviceManager deviceLayer)
+        {
+            DeviceLayer = deviceLayer;
+            DevicesViewModel = new DevicesViewModel(this);
+            DeviceLayer.DeviceArrived += model => DevicesViewModel.AddDevice(model, true);
+            DeviceLayer.DeviceRemoved += model => DevicesViewModel.RemoveDevice(model);
+        }
+
+        public DevicesViewModel DevicesViewModel { get; private set; }
+
+        public IDeviceViewModel SelectedDevice { get; set; }
+
+        public string ApplicationTitle
+        {
+            get { return LocaleMgr.Instance.LookupString("APPLICATION_TITLE", null); }
+        }
+
+        public void UpdateModels()
+        {
+            foreach (IDeviceModel model in DeviceLayer.Devices)
+            {
+                DevicesViewModel.AddDevice(model, true);
+            }
+            DevicesViewModel.RefreshDeviceViews();
+        }
+
+        /// <summary>
+        /// Shows the dialog as a message box over the main window, with an error icon for an
+        /// ErrorViewModel.
+        /// </summary>
+        public void ShowDialog(InformationViewModel dialog)
+        {
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+                MessageBox.Show(Application.Current.MainWindow, dialog.Message, dialog.Title, MessageBoxButton.OK,
+                    (dialog is ErrorViewModel) ? MessageBoxImage.Error : MessageBoxImage.Information)));
+        }
+    }//End SecurityModel
+
     class DevicesViewModel : ObservableObject
     {
         readonly SecurityModel Model;

@@ -32,7 +32,7 @@ namespace MVVM
             }
             else
             {
-                dispatcher.Invoke(new Action(() => NotifyPropertyChanged(property)));
+                dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => NotifyPropertyChanged(property)));
             }
         }
     }
