@@ -96,6 +96,13 @@ static int32_t key_path(void *hkey, const char *sub_key, char *out)
     return ERROR_SUCCESS;
 }
 
+/* Folder of an existing key. */
+static int32_t existing_key_path(void *hkey, const char *sub_key, char *out)
+{
+    int32_t error = key_path(hkey, sub_key, out);
+    return (error == ERROR_SUCCESS && !is_dir(out)) ? ERROR_FILE_NOT_FOUND : error;
+}
+
 static void value_path(reg_key *key, const char *name, char *out)
 {
     snprintf(out, PATH_MAX, "%s/@%s", key->path, name ? name : "");
@@ -114,13 +121,9 @@ static int32_t open_key(const char *path, void **result)
 int32_t RegOpenKeyEx(void *hkey, const char *sub_key, uint32_t options, int32_t sam, void **result)
 {
     char path[PATH_MAX];
-    int32_t error = key_path(hkey, sub_key, path);
+    int32_t error = existing_key_path(hkey, sub_key, path);
     *result = NULL;
-    if (error != ERROR_SUCCESS)
-        return error;
-    if (!is_dir(path))
-        return ERROR_FILE_NOT_FOUND;
-    return open_key(path, result);
+    return (error == ERROR_SUCCESS) ? open_key(path, result) : error;
 }
 
 int32_t RegCreateKeyEx(void *hkey, const char *sub_key, uint32_t reserved, const char *key_class,
@@ -171,6 +174,10 @@ int32_t RegQueryValueEx(void *hkey, const char *name, uint32_t *reserved, uint32
         return ERROR_FILE_NOT_FOUND;
     }
     uint8_t *content = malloc(length + 1);
+    if (!content) {
+        fclose(file);
+        return ERROR_NOT_ENOUGH_MEMORY;
+    }
     fseek(file, 4, SEEK_SET);
     length = (long)fread(content, 1, length, file);
     fclose(file);
@@ -244,11 +251,9 @@ static int32_t copy_tree(const char *from, const char *to)
 int32_t SHCopyKey(void *source, const char *sub_key, void *destination, uint32_t reserved)
 {
     char from[PATH_MAX], to[PATH_MAX];
-    int32_t error = key_path(source, sub_key, from);
+    int32_t error = existing_key_path(source, sub_key, from);
     if (error == ERROR_SUCCESS)
-        error = key_path(destination, NULL, to);
-    if (error == ERROR_SUCCESS && !is_dir(from))
-        error = ERROR_FILE_NOT_FOUND;
+        error = existing_key_path(destination, NULL, to);
     return (error == ERROR_SUCCESS) ? copy_tree(from, to) : error;
 }
 
@@ -275,10 +280,8 @@ static int remove_tree(const char *path)
 int32_t SHDeleteKey(void *hkey, const char *sub_key)
 {
     char path[PATH_MAX];
-    int32_t error = key_path(hkey, sub_key, path);
+    int32_t error = existing_key_path(hkey, sub_key, path);
     if (error != ERROR_SUCCESS)
         return error;
-    if (!is_dir(path))
-        return ERROR_FILE_NOT_FOUND;
     return (remove_tree(path) == 0) ? ERROR_SUCCESS : ERROR_ACCESS_DENIED;
 }
