@@ -14,6 +14,8 @@ namespace mshtml
     public interface IMarkupContainer2 : IMarkupContainer
     {
         [MethodImpl(MethodImplOptions.InternalCall)]
+        new void OwningDoc([MarshalAs(UnmanagedType.Interface)] out object ppDoc);
+        [MethodImpl(MethodImplOptions.InternalCall)]
         void RegisterForDirtyRange([In, MarshalAs(UnmanagedType.Interface)] IHTMLChangeSink pChangeSink, out uint pdwCookie);
         [MethodImpl(MethodImplOptions.InternalCall)]
         void UnRegisterForDirtyRange([In] uint dwCookie);
