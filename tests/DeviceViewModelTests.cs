@@ -70,7 +70,7 @@ namespace ObsaVioSecurity.Tests
         }
 
         [Fact]
-        public void DifferentOrEmptyPasswordsDisableSetting()
+        public void DifferentOrEmptyPasswordsOrNoAcknowledgementDisableSetting()
         {
             var security = Capability<DASSetSecurityViewModel>(new StandInDrive("d"));
             int changes = 0;
@@ -88,8 +88,10 @@ namespace ObsaVioSecurity.Tests
             Assert.False(security.SetPasswordCommand.CanExecute(null));
 
             security.PasswordVerify = "secret";
+            Assert.False(security.SetPasswordCommand.CanExecute(null));
+            security.IUnderstand = true;
             Assert.True(security.SetPasswordCommand.CanExecute(null));
-            Assert.Equal(3, changes);
+            Assert.Equal(4, changes);
         }
 
         [Fact]
@@ -100,6 +102,8 @@ namespace ObsaVioSecurity.Tests
             security.Hint = "pet";
             security.SetAutoUnlock = true;
             security.Password = security.PasswordVerify = "secret";
+            security.IUnderstand = true;
+            Assert.True(security.SetPasswordCommand.CanExecute(null));
             security.SetPasswordCommand.Execute(null);
 
             Assert.True(drive.IsSecuritySet);
@@ -117,6 +121,7 @@ namespace ObsaVioSecurity.Tests
             Assert.Null(security.PasswordVerify);
             Assert.Equal("", security.Hint);
             Assert.False(security.SetAutoUnlock);
+            Assert.False(security.IUnderstand);
             Assert.False(security.SetPasswordCommand.CanExecute(null));
             Assert.Equal(1, app.Updates);
             Assert.IsType<InformationViewModel>(app.Dialogs.Single());

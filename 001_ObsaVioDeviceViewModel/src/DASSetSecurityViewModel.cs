@@ -101,6 +101,7 @@ namespace ObsaVio.DeviceViewModel
             {
                 _setPassword = value;
 
+                this.NotifyPropertyChanged(() => IUnderstand);
                 this.NotifyPropertyChanged(() => IsInvalidPassword);
                 this.NotifyPropertyChanged(() => DisablePasswordLengthNote);
                 SetPasswordCommand.RaiseCanExecuteChanged();
@@ -110,9 +111,9 @@ namespace ObsaVio.DeviceViewModel
 
         public bool CanSetPassword
         {
-            // Both boxes must be filled and must match; an empty box disables the command rather
-            // than showing an error.
-            get { return ((!String.IsNullOrEmpty(Password) && !String.IsNullOrEmpty(PasswordVerify)) && (!IsInvalidPassword)); }
+            // Both boxes must be filled and must match, and the user must tick the acknowledgement;
+            // an empty box disables the command rather than showing an error.
+            get { return ((!String.IsNullOrEmpty(Password) && !String.IsNullOrEmpty(PasswordVerify)) && (!IsInvalidPassword) && IUnderstand); }
         }
 
         public bool IsInvalidPassword
