@@ -64,6 +64,15 @@ namespace ObsaVioSecurity.Tests
                 Assert.False(RegistryUtils.ReadInt32(hive, "Software\\Test\\Values", "Missing", ref count));
                 Assert.False(RegistryUtils.ReadString(hive, "Software\\Test\\Missing", "Name", ref name));
             }
+
+            int negative = 0;
+            string accented = null;
+            Assert.True(RegistryUtils.WriteInt32("HKEY_CURRENT_USER", "Software\\Test\\Values", "Negative", -42));
+            Assert.True(RegistryUtils.WriteString("HKEY_CURRENT_USER", "Software\\Test\\Values", "Accented", "Grüße"));
+            Assert.True(RegistryUtils.ReadInt32("HKEY_CURRENT_USER", "Software\\Test\\Values", "Negative", ref negative));
+            Assert.True(RegistryUtils.ReadString("HKEY_CURRENT_USER", "Software\\Test\\Values", "Accented", ref accented));
+            Assert.Equal(-42, negative);
+            Assert.Equal("Grüße", accented);
         }
 
         [Fact]

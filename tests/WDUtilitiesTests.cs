@@ -143,6 +143,9 @@ namespace ObsaVioSecurity.Tests
             var written = new SerializableDictionary { { "k", "v" } };
             var read = (SerializableDictionary)serializer.Deserialize(new StringReader(written.ToString()));
             Assert.Equal("v", read["k"]);
+            var text = new StringWriter();
+            serializer.Serialize(text, written);
+            Assert.Equal("v", ((SerializableDictionary)serializer.Deserialize(new StringReader(text.ToString())))["k"]);
             Assert.Empty((SerializableDictionary)serializer.Deserialize(new StringReader("<format/>")));
         }
 
@@ -263,6 +266,13 @@ namespace ObsaVioSecurity.Tests
         {
             var ex = new Exception("outer", new InvalidOperationException("middle", new ArgumentException("inner")));
             Assert.Equal("outer" + Environment.NewLine + "middle" + Environment.NewLine + "inner", WindowHelper.BuildExceptionString(ex));
+        }
+
+        [Fact]
+        public void HelpWithATagDoesNothingWithoutADefaultBrowser()
+        {
+            Assert.Equal("", WindowHelper.GetDefaultBrowser());
+            WindowHelper.ShowHelp("#sync");
         }
     }
 }

@@ -18,13 +18,17 @@ namespace IWshRuntimeLibrary {
         [DispId(0)]
         string FullName
         {
-            // Property accessors on a COM interface are dispatched through the DispId. The BStr
+            // The interface is dual, so accessors are called through their vtable slots; each
+            // _VtblGapN_M method below stands for the M slots of members left out. The BStr
             // marshalling matches the COM string type.
             [MethodImpl(MethodImplOptions.InternalCall)]
             [DispId(0)]
             [return: MarshalAs(UnmanagedType.BStr)]
             get;
         }
+
+        // Arguments get and set.
+        void _VtblGap1_2();
 
         //
         // Summary:
@@ -42,6 +46,9 @@ namespace IWshRuntimeLibrary {
             set;
         }
 
+        // Hotkey get and set.
+        void _VtblGap2_2();
+
         //
         // Summary:
         //     ICON location
@@ -58,6 +65,9 @@ namespace IWshRuntimeLibrary {
             set;
         }
 
+        // RelativePath set.
+        void _VtblGap3_1();
+
         //
         // Summary:
         //     Target path for the shortcut
@@ -73,6 +83,9 @@ namespace IWshRuntimeLibrary {
             [param: MarshalAs(UnmanagedType.BStr), In]
             set;
         }
+
+        // WindowStyle get and set, WorkingDirectory get and set, Load.
+        void _VtblGap4_5();
 
         //
         // Summary:

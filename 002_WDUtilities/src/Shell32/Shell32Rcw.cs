@@ -7,7 +7,8 @@ using System.Reflection;
 namespace Shell32 {
     /// <summary>
     /// These are type-embedded local definitions of Shell32 interfaces. The Guid values and DispIds
-    /// must match the registered type library for calls to reach the right member.
+    /// must match the registered type library, and as the interfaces are dual, calls go through
+    /// the vtable: each _VtblGapN_M method stands for the M slots of members left out there.
     /// </summary>
     [ComImport]
     [DefaultMember("Title")]
@@ -24,13 +25,15 @@ namespace Shell32 {
         }
 
         /// <summary>
-        /// Members are dispatched by DispId, so leaving out unused members is harmless as long as
-        /// the listed ids stay correct.
+        /// Application, Parent and ParentFolder come before Items; ParseName, NewFolder and
+        /// MoveHere before CopyHere.
         /// </summary>
+        void _VtblGap1_3();
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(1610743812)]
         [return: MarshalAs(UnmanagedType.Interface)]
         FolderItems Items();
+        void _VtblGap2_3();
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(1610743816)]
         void CopyHere([MarshalAs(UnmanagedType.Struct), In] object vItem, [MarshalAs(UnmanagedType.Struct), In, Optional] object vOptions);
@@ -41,6 +44,8 @@ namespace Shell32 {
     [DefaultMember("Name")]
     [TypeIdentifier]
     public interface FolderItem {
+        // Application and Parent come before Name; Path, GetLink, GetFolder and IsLink before IsFolder.
+        void _VtblGap1_2();
         [DispId(0)]
         string Name
         {
@@ -54,6 +59,7 @@ namespace Shell32 {
             set;
         }
 
+        void _VtblGap2_4();
         [DispId(1610743816)]
         bool IsFolder
         {
@@ -77,6 +83,9 @@ namespace Shell32 {
             [DispId(1610743808)]
             get;
         }
+
+        // Application, Parent and Item come before the enumerator.
+        void _VtblGap1_3();
 
         /// <summary>
         /// DispId -4 is the standard COM enumerator id. The custom marshaler wraps the returned

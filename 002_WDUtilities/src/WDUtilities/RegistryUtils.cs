@@ -192,8 +192,9 @@ namespace WDUtilities
                 uint lpcbData = ((uint)Int32ByteSize);
                 int result = (int)RegQueryValueEx(hKey, valueName, 0, out lpType, out lpData, out lpcbData);
                 // The value is assigned even when the query failed, so callers must check the
-                // return value before using it.
-                value = (int)lpData;
+                // return value before using it. The DWORD sits in the low 32 bits, which are taken
+                // as they are, so a negative number comes back too.
+                value = (int)lpData.ToInt64();
                 RegCloseKey(hKey);
 
                 return result == ERROR_SUCCESS;
@@ -351,8 +352,9 @@ namespace WDUtilities
                     return false;
                 }
 
-                // A null value throws here, is caught, and the method returns false.
-                int result = RegSetValueEx(hKey, valueName, 0, ((uint)REG_SZ), value, value.Length);
+                // A null value throws here, is caught, and the method returns false. The size is
+                // that of the ANSI string the call receives, with its terminating NUL.
+                int result = RegSetValueEx(hKey, valueName, 0, ((uint)REG_SZ), value, Encoding.Default.GetByteCount(value) + 1);
                 RegCloseKey(hKey);
                 return result == ERROR_SUCCESS;
             }

@@ -62,10 +62,14 @@ namespace WDUtilities
 
         public void WriteXml(XmlWriter writer)
         {
-            // The XML declaration is written here, so this suits only a writer at document start,
-            // such as the one ToString creates.
-            writer.WriteStartDocument();
-            writer.WriteStartElement("format");
+            // At document start, such as in ToString, the XML declaration and the root are written
+            // here; XmlSerializer has written its root already and takes only the content.
+            bool document = (writer.WriteState == WriteState.Start);
+            if (document)
+            {
+                writer.WriteStartDocument();
+                writer.WriteStartElement("format");
+            }
             writer.WriteAttributeString("version", "1.0");
             IEnumerator<KeyValuePair<string, object>> enumerator = GetEnumerator();
             while (enumerator.MoveNext())
@@ -107,7 +111,8 @@ namespace WDUtilities
                 }
             }//if categories
             
-            writer.WriteEndElement();
+            if (document)
+                writer.WriteEndElement();
         }
         /// <summary>
         /// Returns the indented UTF-8 XML, or an empty string if serialization throws.

@@ -292,7 +292,7 @@ namespace WDUtilities
         /// <summary>
         /// Takes the text between the first pair of quotes in the http open command, e.g.
         /// "C:\b\browser.exe" -- "%1" yields C:\b\browser.exe. A missing key or an unquoted command
-        /// throws here.
+        /// yields the empty string.
         /// </summary>
         public static string GetDefaultBrowser()
         {
@@ -300,7 +300,11 @@ namespace WDUtilities
             string subkey = "HTTP\\shell\\open\\command";
             using (RegistryKey key = Registry.ClassesRoot.OpenSubKey( subkey, false ))
             {
-                browser = ((string)key.GetValue( null, null )).Split( '"' )[1];
+                string[] command = ((key != null ? key.GetValue( null, null ) as string : null) ?? string.Empty).Split( '"' );
+                if (command.Length > 1)
+                {
+                    browser = command[1];
+                }
             }
             return browser;
         }

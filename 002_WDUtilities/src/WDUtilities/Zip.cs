@@ -139,9 +139,13 @@ namespace WDUtilities
                 //*** 512  Do not confirm the creation of a new directory.
                 //*** http://msdn.microsoft.com/en-us/library/bb787866(v=vs.85).aspx
                 int flag = (int)(FILEOP_FLAGS.FOF_NOCONFIRMATION | FILEOP_FLAGS.FOF_NOERRORUI | FILEOP_FLAGS.FOF_NOCONFIRMMKDIR | FILEOP_FLAGS.FOF_SILENT);
-                // CopyHere can return before the copy finishes, so verify may see files not yet
-                // written.
+                // CopyHere returns before the shell's copy finishes, so this waits, for up to a
+                // minute, until every top-level entry of the zip stands in the destination.
                 destDir.CopyHere(items, flag);
+                for (int wait = 0; wait < 600 && destDir.Items().Count < items.Count; ++wait)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
 
 
 

@@ -15,6 +15,8 @@ namespace mshtml
     {
         [MethodImpl(MethodImplOptions.InternalCall)]
         new void OwningDoc([MarshalAs(UnmanagedType.Interface)] out object ppDoc);
+        // CreateChangeLog comes before RegisterForDirtyRange.
+        void _VtblGap1_1();
         [MethodImpl(MethodImplOptions.InternalCall)]
         void RegisterForDirtyRange([In, MarshalAs(UnmanagedType.Interface)] IHTMLChangeSink pChangeSink, out uint pdwCookie);
         [MethodImpl(MethodImplOptions.InternalCall)]

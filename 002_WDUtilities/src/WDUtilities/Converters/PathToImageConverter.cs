@@ -97,15 +97,14 @@ namespace WDUtilities.Converters
                     if (!File.Exists(strpath) && !Directory.Exists(strpath))
                     {
                         // Create an empty file with the same name in the temp folder and use that path instead
-                        strtempfile = Path.Combine(Path.GetTempPath(), Path.GetFileName(strpath));
-                        // An existing file with this name is left in place, but the finally block
-                        // still deletes it.
-                        if (!File.Exists(strtempfile))
+                        strpath = Path.Combine(Path.GetTempPath(), Path.GetFileName(strpath));
+                        // An existing file with this name is used as it is and left in place; only
+                        // a file created here is deleted by the finally block.
+                        if (!File.Exists(strpath))
                         {
+                            strtempfile = strpath;
                             File.Create(strtempfile).Close();
                         }
-
-                        strpath = strtempfile;
                     }
 
                     WinApi.SHFILEINFO shinfo = new WinApi.SHFILEINFO();
