@@ -191,16 +191,14 @@ namespace ObsaVio.Security.ViewModels
 
                 deviceviewmodel.RefreshBadges();
 
-                // This cast assumes every device view model is an IDASViewModel. Any other kind
-                // raises here, is caught below, and skips the rest of the refresh after its
-                // commands and badges were updated.
+                // Null for a device view model of another kind, which has no drive state to check.
                 IDASViewModel dasDeviceViewModel = deviceviewmodel as IDASViewModel;
 
                 // Only when the drive has no dummy-disk LUN and is neither locked nor
-                // security-mismatched is the current capability kept, as long as it is still
-                // visible. In any of those three states the selection is always reset to the first
-                // enabled capability, which is null when none is enabled.
-                if (!(dasDeviceViewModel.ApolloDeviceModel.HasAnyDummyDiskLUN || dasDeviceViewModel.ApolloDeviceModel.IsLocked || dasDeviceViewModel.ApolloDeviceModel.IsSecurityMismatched))
+                // security-mismatched, or is not a DAS drive, is the current capability kept, as
+                // long as it is still visible. In any of those three states the selection is always
+                // reset to the first enabled capability, which is null when none is enabled.
+                if (dasDeviceViewModel == null || !(dasDeviceViewModel.ApolloDeviceModel.HasAnyDummyDiskLUN || dasDeviceViewModel.ApolloDeviceModel.IsLocked || dasDeviceViewModel.ApolloDeviceModel.IsSecurityMismatched))
                 {
                     // 2. Re-evaluate the selection of the current device
                     if (deviceviewmodel.SelectedCapability != null && !deviceviewmodel.SelectedCapability.IsVisible)
