@@ -88,7 +88,7 @@ namespace ObsaVio.DeviceViewModel
             }
         }
 
-        protected bool _setPassword;
+        protected bool _iUnderstand;
 
         /// <summary>
         /// Resetting this refreshes the mismatch flags and the command state; SetPassword clears it
@@ -96,10 +96,10 @@ namespace ObsaVio.DeviceViewModel
         /// </summary>
         public bool IUnderstand
         {
-            get { return _setPassword; }
+            get { return _iUnderstand; }
             set
             {
-                _setPassword = value;
+                _iUnderstand = value;
 
                 this.NotifyPropertyChanged(() => IUnderstand);
                 this.NotifyPropertyChanged(() => IsInvalidPassword);

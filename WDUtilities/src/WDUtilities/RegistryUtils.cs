@@ -145,7 +145,7 @@ namespace WDUtilities
         [DllImport("shlwapi.dll", SetLastError = true)]
         static extern int SHCopyKey(
             IntPtr hSourceKey,
-            IntPtr NULL,
+            IntPtr lpSubKey,
             IntPtr hDestinationKey,
             uint reserved
         );
