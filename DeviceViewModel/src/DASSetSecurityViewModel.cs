@@ -49,7 +49,7 @@ namespace ObsaVio.DeviceViewModel
                 // Offered only while the drive has no password yet, is unlocked and its security
                 // state is not mismatched.
                 return (!Model.ApolloDeviceModel.IsSecuritySet &&
-                        !((IDeviceModel)Model.ApolloDeviceModel).IsLocked &&
+                        !Model.ApolloDeviceModel.IsLocked &&
                         !Model.ApolloDeviceModel.IsSecurityMismatched);
             }
         }
@@ -230,17 +230,17 @@ namespace ObsaVio.DeviceViewModel
                         Model.ApolloDeviceModel.DisableCDROM = false;
                         if (Model.ApolloDeviceModel is IInterlakenDeviceModel)
                         {
-                            bool cd0 = Model.InterlakenDeviceModel.IsCDROMValid((byte)0);
-                            bool cd1 = Model.InterlakenDeviceModel.IsCDROMValid((byte)1);
+                            bool cd0 = Model.InterlakenDeviceModel.IsCDROMValid(0);
+                            bool cd1 = Model.InterlakenDeviceModel.IsCDROMValid(1);
                             // With both slots populated but only one valid CD image, that image is
                             // copied to the other slot, so both slots end up holding it.
                             if (Model.InterlakenDeviceModel.HasPhysicalDriveInSlot1 && Model.InterlakenDeviceModel.HasPhysicalDriveInSlot2 && cd0 && !cd1)
                             {
-                                Model.InterlakenDeviceModel.DuplicateCDROM((byte)0);
+                                Model.InterlakenDeviceModel.DuplicateCDROM(0);
                             }
                             if (Model.InterlakenDeviceModel.HasPhysicalDriveInSlot1 && Model.InterlakenDeviceModel.HasPhysicalDriveInSlot2 && !cd0 && cd1)
                             {
-                                Model.InterlakenDeviceModel.DuplicateCDROM((byte)1);
+                                Model.InterlakenDeviceModel.DuplicateCDROM(1);
                             }
                             // With neither image valid, the bundled unlocker image next to the
                             // assembly is written instead.
@@ -269,7 +269,7 @@ namespace ObsaVio.DeviceViewModel
                                 // A per-device image in the temp folder, named after the unique
                                 // ID, is preferred over the bundled one.
                                 string image = System.IO.Path.Combine(System.IO.Path.GetTempPath(), 
-                                        ((IDeviceViewModel)Model).DeviceModel.DeviceUniqueID + ".bin");
+                                        Model.DeviceModel.DeviceUniqueID + ".bin");
                                 if (!System.IO.File.Exists(image))
                                 {
                                     image = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(
@@ -317,10 +317,10 @@ namespace ObsaVio.DeviceViewModel
                         if (DeviceViewModel.AppDataModel != null)
                             DeviceViewModel.AppDataModel.UpdateModels();
 
-                        if (((IDeviceViewModel)Model).AppDataModel != null)
+                        if (Model.AppDataModel != null)
                         {
-                            ((IDeviceViewModel)Model).AppDataModel.ShowDialog(new InformationViewModel(
-                                ((IDeviceViewModel)Model).AppDataModel.ApplicationTitle,
+                            Model.AppDataModel.ShowDialog(new InformationViewModel(
+                                Model.AppDataModel.ApplicationTitle,
                                 LocaleMgr.Instance.LookupString("CHANGE_SECURITY_IS_SET_inf", null)));
                         }
                     }

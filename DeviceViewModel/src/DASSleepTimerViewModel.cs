@@ -42,7 +42,7 @@ namespace ObsaVio.DeviceViewModel
 
         public override bool IsEnabled
         {
-            get { return (!Model.ApolloDeviceModel.HasAnyDummyDiskLUN && !((IDeviceModel)Model.ApolloDeviceModel).IsLocked &&
+            get { return (!Model.ApolloDeviceModel.HasAnyDummyDiskLUN && !Model.ApolloDeviceModel.IsLocked &&
                                 !Model.ApolloDeviceModel.QuickDriveTestInProgress && !Model.ApolloDeviceModel.ExtendedDriveTestInProgress &&
                                 !Model.ApolloDeviceModel.IsSecurityMismatched); }
         }
@@ -130,9 +130,9 @@ namespace ObsaVio.DeviceViewModel
                 if (old != null && old.ActualTime != UInt32.MaxValue && _selectedTime.ActualTime != UInt32.MaxValue)
                 {
                     SetSleepTimer();
-                    if (((IDeviceViewModel)Model).AppDataModel != null)
+                    if (Model.AppDataModel != null)
                     {
-                        ((IDeviceViewModel)Model).AppDataModel.ShowDialog(new InformationViewModel(((IDeviceViewModel)Model).AppDataModel.ApplicationTitle,
+                        Model.AppDataModel.ShowDialog(new InformationViewModel(Model.AppDataModel.ApplicationTitle,
                             LocaleMgr.Instance.LookupString("TIMER_SET_inf", null)));
                     }
                 }
@@ -153,9 +153,9 @@ namespace ObsaVio.DeviceViewModel
                     SelectedTime = _times.LastOrDefault(x => x.ActualTime == 18000);
                     CanSetTimer = true;
                     SetSleepTimer();
-                    if (((IDeviceViewModel)Model).AppDataModel != null)
+                    if (Model.AppDataModel != null)
                     {
-                        ((IDeviceViewModel)Model).AppDataModel.ShowDialog(new InformationViewModel(((IDeviceViewModel)Model).AppDataModel.ApplicationTitle,
+                        Model.AppDataModel.ShowDialog(new InformationViewModel(Model.AppDataModel.ApplicationTitle,
                             LocaleMgr.Instance.LookupString("TIMER_ON_inf", null)));
                     }
                 }
@@ -164,9 +164,9 @@ namespace ObsaVio.DeviceViewModel
                     SelectedTime = new SleeperTimeInfo("", UInt32.MaxValue);
                     CanSetTimer = false;
                     SetSleepTimer();
-                    if (((IDeviceViewModel)Model).AppDataModel != null)
+                    if (Model.AppDataModel != null)
                     {
-                        ((IDeviceViewModel)Model).AppDataModel.ShowDialog(new InformationViewModel(((IDeviceViewModel)Model).AppDataModel.ApplicationTitle,
+                        Model.AppDataModel.ShowDialog(new InformationViewModel(Model.AppDataModel.ApplicationTitle,
                             LocaleMgr.Instance.LookupString("TIMER_OFF_inf", null)));
                     }               
                 }
@@ -191,7 +191,7 @@ namespace ObsaVio.DeviceViewModel
 
         public bool IsLEDSupported
         {
-            get { return ((IDeviceViewModel)Model).IsLEDSupported; }
+            get { return Model.IsLEDSupported; }
         }
         public bool IsLEDChecked
         {
@@ -207,18 +207,18 @@ namespace ObsaVio.DeviceViewModel
                     if (Model.ApolloDeviceModel.LEDBrightness < 128)
                     {
                         Model.ApolloDeviceModel.LEDBrightness = 255;
-                        if (((IDeviceViewModel)Model).AppDataModel != null)
+                        if (Model.AppDataModel != null)
                         {
-                            ((IDeviceViewModel)Model).AppDataModel.ShowDialog(new InformationViewModel(((IDeviceViewModel)Model).AppDataModel.ApplicationTitle,
+                            Model.AppDataModel.ShowDialog(new InformationViewModel(Model.AppDataModel.ApplicationTitle,
                                 LocaleMgr.Instance.LookupString("LED_ON_inf", null)));
                         }
                     }
                     else
                     {
                         Model.ApolloDeviceModel.LEDBrightness = 0;
-                        if (((IDeviceViewModel)Model).AppDataModel != null)
+                        if (Model.AppDataModel != null)
                         {
-                            ((IDeviceViewModel)Model).AppDataModel.ShowDialog(new InformationViewModel(((IDeviceViewModel)Model).AppDataModel.ApplicationTitle,
+                            Model.AppDataModel.ShowDialog(new InformationViewModel(Model.AppDataModel.ApplicationTitle,
                                 LocaleMgr.Instance.LookupString("LED_OFF_inf", null)));
                         }
                     }

@@ -66,7 +66,7 @@ namespace ObsaVio.DeviceViewModel
         public override bool IsEnabled
         {
             // Refused once the drive is locked out, even though it is still locked.
-            get { return (!Model.ApolloDeviceModel.HasAnyDummyDiskLUN && ((IDeviceModel)Model.ApolloDeviceModel).IsLocked && 
+            get { return (!Model.ApolloDeviceModel.HasAnyDummyDiskLUN && Model.ApolloDeviceModel.IsLocked && 
                     !Model.ApolloDeviceModel.IsLockedOut && !Model.ApolloDeviceModel.IsSecurityMismatched); }
         }
 
@@ -149,7 +149,7 @@ namespace ObsaVio.DeviceViewModel
                 Console.Error.WriteLine(exception.Message);
             }
 
-            if (((IDeviceModel)Model.ApolloDeviceModel).IsLocked)
+            if (Model.ApolloDeviceModel.IsLocked)
             {
                 // The backing field is set directly so that the error stays shown; the command is
                 // re-evaluated, since it now has no password to send.
