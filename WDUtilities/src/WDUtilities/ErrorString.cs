@@ -98,7 +98,7 @@ namespace WDUtilities
 		{
 			// Formats as eight uppercase hex digits, e.g. -2147024891 becomes "0x80070005", and
 			// that text forms the resource key.
-			string hex = String.Format("0x{0}", ((int)hr).ToString("X8"));
+			string hex = String.Format("0x{0}", hr.ToString("X8"));
 			return FromHresult(hex, cultureName);
 		}
 
@@ -113,7 +113,7 @@ namespace WDUtilities
 				result = ErrorString.GetStringFromHResult(hr, cultureName);
 			}
 
-			return (string)result;
+			return result;
 		}
 
 		//
@@ -385,7 +385,7 @@ namespace WDUtilities
 			// ignored.
 			for (otherEx = ex.InnerException; otherEx != null; otherEx = otherEx.InnerException)
 			{
-				ex = (Exception)otherEx;
+				ex = otherEx;
 			}
 
 

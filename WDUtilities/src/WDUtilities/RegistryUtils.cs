@@ -187,10 +187,10 @@ namespace WDUtilities
                     return false;
                 }
 
-                uint lpType = ((uint)RegistryUtils.REG_DWORD);
+                uint lpType = REG_DWORD;
                 IntPtr lpData;
-                uint lpcbData = ((uint)Int32ByteSize);
-                int result = (int)RegQueryValueEx(hKey, valueName, 0, out lpType, out lpData, out lpcbData);
+                uint lpcbData = Int32ByteSize;
+                int result = RegQueryValueEx(hKey, valueName, 0, out lpType, out lpData, out lpcbData);
                 // The value is assigned even when the query failed, so callers must check the
                 // return value before using it. The DWORD sits in the low 32 bits, which are taken
                 // as they are, so a negative number comes back too.
@@ -230,18 +230,15 @@ namespace WDUtilities
                     return false;
                 }
 
-                uint lpType = ((uint)RegistryUtils.REG_SZ);
+                uint lpType = REG_SZ;
                 // Determine string size first.
-                uint pcbData = ((uint)0);
-                uint lpcbData = ((uint)0);
-                StringBuilder data = new StringBuilder(0);
+                uint lpcbData = 0;
                 // The return code of this sizing call is ignored; on failure lpcbData stays 0 and
                 // the second call decides the result.
                 RegQueryValueEx(hKey, valueName, 0, out lpType, 0, out lpcbData);
-                pcbData = ((uint)lpcbData);
-                data = new StringBuilder((int)pcbData);
+                StringBuilder data = new StringBuilder((int)lpcbData);
 
-                int result = (int)RegQueryValueEx(hKey, valueName, 0, out lpType, data, out lpcbData);
+                int result = RegQueryValueEx(hKey, valueName, 0, out lpType, data, out lpcbData);
                 // The value is set from the buffer even when the query fails; on failure it is
                 // usually the empty string.
                 value = data.ToString();
@@ -280,7 +277,7 @@ namespace WDUtilities
                     }
 
                     byte[] data = new byte[ lpcbData ];
-                    int result = (int)RegQueryValueEx(hKey, valueName, 0, out lpType, data, out lpcbData);
+                    int result = RegQueryValueEx(hKey, valueName, 0, out lpType, data, out lpcbData);
                     RegCloseKey(hKey);
                     if (result == ERROR_SUCCESS)
                     {
@@ -319,7 +316,7 @@ namespace WDUtilities
                     return false;
                 }
 
-                int result = RegSetValueEx(hKey, valueName, 0, ((uint)REG_DWORD), ref value, Int32ByteSize);
+                int result = RegSetValueEx(hKey, valueName, 0, REG_DWORD, ref value, Int32ByteSize);
                 RegCloseKey(hKey);
                 return result == ERROR_SUCCESS;
             }
@@ -354,7 +351,7 @@ namespace WDUtilities
 
                 // A null value throws here, is caught, and the method returns false. The size is
                 // that of the ANSI string the call receives, with its terminating NUL.
-                int result = RegSetValueEx(hKey, valueName, 0, ((uint)REG_SZ), value, Encoding.Default.GetByteCount(value) + 1);
+                int result = RegSetValueEx(hKey, valueName, 0, REG_SZ, value, Encoding.Default.GetByteCount(value) + 1);
                 RegCloseKey(hKey);
                 return result == ERROR_SUCCESS;
             }
@@ -409,9 +406,8 @@ namespace WDUtilities
             IntPtr hKey = new IntPtr();
             try
             {   
-                // The built structure is not passed; null is given instead, so the key gets the
-                // default security descriptor.
-                SECURITY_ATTRIBUTES lpSecurityAttributes = new SECURITY_ATTRIBUTES();
+                // No security attributes are passed, so the key gets the default security
+                // descriptor.
                 RegResult lpdwDisposition;
                 int result = RegCreateKeyEx(hive, key, 0, string.Empty, RegOption.NonVolatile, RegSAM.Write | RegSAM.WOW64_64Key, null, out hKey, out lpdwDisposition);
                 return result == ERROR_SUCCESS;
@@ -468,7 +464,7 @@ namespace WDUtilities
                 if ( CreateKey(hiveKey, destinationKey) &&
                         OpenRegistryKeyReadWrite(hiveKey, destinationKey, ref hDstKey))
                 {
-                    result = (SHCopyKey(hSrcKey, IntPtr.Zero, hDstKey, unchecked(0)) == ERROR_SUCCESS);
+                    result = (SHCopyKey(hSrcKey, IntPtr.Zero, hDstKey, 0) == ERROR_SUCCESS);
                     // The destination handle is closed only if it was opened, and the source
                     // handle only if the source open succeeded.
                     RegCloseKey(hDstKey);

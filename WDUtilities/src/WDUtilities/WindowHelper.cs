@@ -349,7 +349,7 @@ namespace WDUtilities
         public static void HideMinimizeAndMaximizeButtons( Window window )
         {
             IntPtr hwnd = new WindowInteropHelper( window ).Handle;
-            int currentStyle = Convert.ToInt32( GetWindowLong( hwnd, GWL_STYLE) );
+            int currentStyle = GetWindowLong( hwnd, GWL_STYLE);
 
             // clear the minimize box (0x00020000) and maximize box (0x00010000) styles
             SetWindowLong( hwnd, GWL_STYLE, new IntPtr( (currentStyle & ~(0x00020000)) & ~(0x00010000)) );
@@ -363,7 +363,7 @@ namespace WDUtilities
         {
             IntPtr hwnd = new WindowInteropHelper( window ).Handle;
 
-            Int32 currentStyle = Convert.ToInt32( GetWindowLong( hwnd, GWL_STYLE ) );
+            Int32 currentStyle = GetWindowLong( hwnd, GWL_STYLE );
 
             currentStyle &= ~(WS_SYSMENU);
 

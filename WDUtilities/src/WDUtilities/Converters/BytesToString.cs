@@ -79,12 +79,12 @@ namespace WDUtilities.Converters
             
             if (size >= 1000)
             {
-                double newSize = Math.Round(size / (double)1000);
+                double newSize = Math.Round(size / 1000.0);
                 totalSize = string.Format(Format, newSize.ToString(format), TB);
             }
             else
             {
-                double newSize = Math.Round(size / (double)1);
+                double newSize = size;
                 totalSize = string.Format(Format, newSize.ToString(format), GB);
             }
 

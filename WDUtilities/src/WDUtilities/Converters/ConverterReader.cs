@@ -97,29 +97,29 @@ namespace WDUtilities.Converters
 
         public static Int32 Read(Stream stm, ref UInt16 storage)
         {
-            UInt32 size = sizeof(UInt16);
+            Int32 size = sizeof(UInt16);
             byte[] data = new byte[size];
-            size = (UInt32)stm.Read(data, 0, (Int32)size);
+            size = stm.Read(data, 0, size);
             storage = BitConverter.ToUInt16(data, 0);
-            return (Int32)size;
+            return size;
         }
 
         public static Int32 Read(Stream stm, ref UInt32 storage)
         {
-            UInt32 size = sizeof(UInt32);
+            Int32 size = sizeof(UInt32);
             byte[] data = new byte[size];
-            size = (UInt32)stm.Read(data, 0, (Int32)size);
+            size = stm.Read(data, 0, size);
             storage = BitConverter.ToUInt32(data, 0);
-            return (Int32)size;
+            return size;
         }
 
         public static Int32 Read(Stream stm, ref UInt64 storage)
         {
-            UInt32 size = sizeof(UInt64);
+            Int32 size = sizeof(UInt64);
             byte[] data = new byte[size];
-            size = (UInt32)stm.Read(data, 0, (Int32)size);
+            size = stm.Read(data, 0, size);
             storage = BitConverter.ToUInt64(data, 0);
-            return (Int32)size;
+            return size;
         }
     }
 }

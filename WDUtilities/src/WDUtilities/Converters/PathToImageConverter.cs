@@ -19,9 +19,7 @@ namespace WDUtilities.Converters
         #region IValueConverter Members
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            object[] objarr = new object[1];
-            objarr[0] = value;
-            return Convert(objarr, targetType, parameter, culture);
+            return Convert(new object[] { value }, targetType, parameter, culture);
         }
         #endregion
 
