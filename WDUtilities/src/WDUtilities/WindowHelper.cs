@@ -478,7 +478,7 @@ namespace WDUtilities
         }
 
         /// <summary>
-        /// Opens a file with its associated program; nShow 5 is SW_SHOW. Returns false if the shell
+        /// Opens a file with its associated program, shown with SW_SHOW. Returns false if the shell
         /// call fails.
         /// </summary>
         public static bool Launch(string fileName)
@@ -489,7 +489,7 @@ namespace WDUtilities
             info.cbSize = Marshal.SizeOf( info );
             info.lpVerb = "open";
             info.lpFile = fileName;
-            info.nShow = 5;
+            info.nShow = (int)ShowCommands.SW_SHOW;
 
             return ShellExecuteEx( ref info );
         }
